@@ -5,7 +5,6 @@ using Invoke = CommunityToolkit.Maui.Markup.ObjectExtensions;
 using CommunityToolkit.Maui.Markup;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using CaldeLor.Maui.Gui;
 namespace CaldeLor.Vdat.Maui;
 public class Projektmenue : ConsolePage
 {
@@ -56,7 +55,7 @@ public class Projektmenue : ConsolePage
       // The chosen menu text is passed unchanged as "Aktion", so the target page must recognise
       // these exact strings.
       var navigationParameter = new Dictionary<string, object> { { "Aktion", action } };
-      await Shell.Current.GoToAsync(nameof(CaldeLor.Maui.Gui.EinAusgabe), navigationParameter);
+      await Shell.Current.GoToAsync(nameof(EinAusgabe), navigationParameter);
     }
   }
 
@@ -92,12 +91,12 @@ public class Projektmenue : ConsolePage
         case "Eingaben bearbeiten":
         case "Protokoll anzeigen":
           var navigationParameterText = new Dictionary<string, object> { { "Aktion", action } };
-          await Shell.Current.GoToAsync(nameof(CaldeLor.Maui.Gui.TextfileEditor), navigationParameterText);
+          await Shell.Current.GoToAsync(nameof(TextfileEditor), navigationParameterText);
           break;
         // All other point-related entries go to the input/output page, keyed by their menu text.
         default:
           var navigationParameter = new Dictionary<string, object> { { "Aktion", action } };
-          await Shell.Current.GoToAsync(nameof(CaldeLor.Maui.Gui.EinAusgabe), navigationParameter);
+          await Shell.Current.GoToAsync(nameof(EinAusgabe), navigationParameter);
           break;
       }
     }

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Markup;
 using System.ComponentModel;
-using CaldeLor.Lib.GUI;
 using CaldeLor.Vdat.Base;
 
 namespace CaldeLor.Vdat.Maui;
