@@ -75,7 +75,7 @@ sealed class Dateiauswahl : IFilePicker
         return File.Exists(pfad) ? new FileResult(Path.GetFullPath(pfad)) : null;
     }
 
-    public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) => throw new NotSupportedException();
+    public Task<IEnumerable<FileResult>?> PickMultipleAsync(PickOptions? options = null) => throw new NotSupportedException();
 }
 
 /// <summary>The text UI: prints the pages, their output and dialogs; takes buttons, inputs and answers.</summary>
@@ -151,7 +151,8 @@ sealed class Konsole
     private void Ausgeben(string? text)
     {
         text ??= "";
-        if (text.StartsWith(_Ausgegeben)) Console.Write(text[_Ausgegeben.Length..]);
+        if (text.Length == 0 && _Ausgegeben.Length > 0) Console.Write("\e[H\e[2J");   // the console is emptied: clear the screen
+        else if (text.StartsWith(_Ausgegeben)) Console.Write(text[_Ausgegeben.Length..]);
         _Ausgegeben = text;
     }
 
