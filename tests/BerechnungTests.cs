@@ -35,11 +35,9 @@ public class BerechnungTests
         "Berechnung", "Bogenschlag", "1", "2", "30", "40", "16"], "14 1036.000 952.000", "15 1036.000 1048.000", "Kein Schnittpunkt");
 
     [Fact]
-    public void SchnittKreisGerade()
-    {
-        string punkte = Konsole.Berechnen("Schnitt Kreis/Gerade", ["1", "50", "6", "7", "17", "18", "Berechnung", "Schnitt Kreis/Gerade", "1", "20", "6", "7"],
-            "17 960.000 1030.000", "18 1040.000 1030.000", "Kein Schnittpunkt");
-    }
+    public void SchnittKreisGerade() => Konsole.Berechnen("Schnitt Kreis/Gerade",
+        ["1", "50", "6", "7", "17", "18", "Berechnung", "Schnitt Kreis/Gerade", "1", "20", "6", "7"],
+        "17 960.000 1030.000", "18 1040.000 1030.000", "Kein Schnittpunkt");
 
     [Fact]
     public void Vorwaertsschnitt() => Konsole.Berechnen("Vorwärtsschnitt", ["1", "2", "0", "339.4863", "0", "60.5137", "20"], "20 1050.000 1070.000");
