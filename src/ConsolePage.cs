@@ -74,9 +74,9 @@ public class ConsolePage : ContentPage
                 // The counter is copied after appending, so only the last Write of a burst
                 // scrolls. For three Writes within 100 ms, the counter reaches 3, and only the
                 // call that saw 3 scrolls and resets it to 0.
-                int _writeCounterCopy = _WriteCounter;
+                int writeCounterCopy = _WriteCounter;
                 await Task.Delay(TimeSpan.FromMilliseconds(100));
-                if (_writeCounterCopy == _WriteCounter)
+                if (writeCounterCopy == _WriteCounter)
                 {
                     _WriteCounter = 0;
                     await _EditorWithScrollbars.ScrollToAsync(_Editor, position: ScrollToPosition.End, false);
@@ -177,8 +177,8 @@ public class ConsolePage : ContentPage
         base.OnAppearing();
 
         // Sized to the first window minus 50; without an application this gives 800×600.
-        WidthRequest = Application.Current?.Windows[0].Width - 50 ?? 850-50;
-        HeightRequest = Application.Current?.Windows[0].Height - 50 ?? 650-50;
+        WidthRequest = Application.Current?.Windows[0].Width - App.InitialWindowBorder ?? App.InitialWindowWidth - App.InitialWindowBorder;
+        HeightRequest = Application.Current?.Windows[0].Height - App.InitialWindowBorder ?? App.InitialWindowHeight - App.InitialWindowBorder;
 
         Shell.SetNavBarIsVisible(this, false);
 
