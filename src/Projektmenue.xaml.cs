@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System;
 using System.Collections.Generic;
-using Invoke = CommunityToolkit.Maui.Markup.ObjectExtensions;
 using CommunityToolkit.Maui.Markup;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -17,15 +16,15 @@ public class Projektmenue : ConsolePage
     {
       HorizontalOptions = LayoutOptions.Center, Children =
       {
-      new Label { Text = "Projekt " + VdatMaui.Instance.GuiHelper.CurrentProjektname, TextColor = Color.FromRgb(255,0,0), FontAttributes = FontAttributes.Bold }.Font(null,22.0).CenterHorizontal(),
+      new Label { Text = "Projekt " + VdatMaui.Instance.GuiHelper.CurrentProjektname, TextColor = Colors.Red, FontAttributes = FontAttributes.Bold }.Font(size: 22).CenterHorizontal(),
       new HorizontalStackLayout {HorizontalOptions = LayoutOptions.Center, Spacing=10, Children =
       {
         new Button { Text = "Berechnung" }
           .Padding(5, 5).CenterHorizontal()
-          .Invoke(b => b.Clicked += OnButtonBerechnung_Clicked),
+          .Invoke(b => b.Clicked += OnButtonBerechnung_ClickedAsync),
         new Button { Text = "Aktion" }
           .Padding(5, 5).CenterHorizontal()
-          .Invoke(b => b.Clicked += OnButtonAktion_Clicked),
+          .Invoke(b => b.Clicked += OnButtonAktion_ClickedAsync),
         new Button { Text = "Projekt schließen" }
           .Padding(5, 5).CenterHorizontal()
           .Invoke(b => b.Clicked += OnButtonProjekt_schliessen_ClickedAsync)
@@ -45,7 +44,7 @@ public class Projektmenue : ConsolePage
       _EditorWithScrollbars.WidthRequest = width;
     }
 
-    private async void OnButtonBerechnung_Clicked(object sender, EventArgs e)
+    private async void OnButtonBerechnung_ClickedAsync(object sender, EventArgs e)
   {
     string action=await Berechnungsmenue();
     // The sheet returns the cancel text "Abbruch" when cancelled, so both it and an empty result
@@ -76,7 +75,7 @@ public class Projektmenue : ConsolePage
       "Rückwärtsschnitt",
       "Vorwärtsschnitt");
   }
-  private async void OnButtonAktion_Clicked(object sender, EventArgs e)
+  private async void OnButtonAktion_ClickedAsync(object sender, EventArgs e)
   {
     string action=await Aktionsmenue();
     if (!string.IsNullOrEmpty(action)&&!action.Equals("Abbruch"))

@@ -38,7 +38,7 @@ public class TextfileEditor : ConsolePage
         _Titel = new Label
         {
             Text = "Editor",
-            TextColor = Color.FromRgb(255, 0, 0),
+            TextColor = Colors.Red,
             FontAttributes = FontAttributes.Bold
         }.Font(size: 22)
         .CenterHorizontal();
