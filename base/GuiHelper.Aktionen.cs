@@ -36,12 +36,12 @@ public partial class GuiHelper
         Complex c = Summe(paare.Select(p => (p.Ziel - zm) * Complex.Conjugate(p.Quelle - qm)))
             / paare.Sum(p => Math.Pow((p.Quelle - qm).Magnitude, 2));
         Complex z0 = zm - c * qm;
-        Ergebnis($"Maßstab: {Z(c.Magnitude, 6)}", $"{winkel}: {Z(Norm(c.Phase * Rho), 4)}");
-        if (mitUrsprung) Ergebnis($"Y0: {F(z0.Imaginary)}", $"X0: {F(z0.Real)}");
+        Ergebnis($"Maßstab: {Text(c.Magnitude, 6)}", $"{winkel}: {Text(Norm(c.Phase * Rho), 4)}");
+        if (mitUrsprung) Ergebnis($"Y0: {Text(z0.Imaginary)}", $"X0: {Text(z0.Real)}");
         foreach (var (nr, quelle, ziel) in paare)
         {
             Complex v = ziel - z0 - c * quelle;
-            Ergebnis($"{nr} vY {F(v.Imaginary)} vX {F(v.Real)}");
+            Ergebnis($"{nr} vY {Text(v.Imaginary)} vX {Text(v.Real)}");
         }
         return (c, z0);
     }
@@ -49,7 +49,7 @@ public partial class GuiHelper
     public Task EingabeVonFestpunktenAsync() => AktionAsync("Eingabe von Festpunkten", async () =>
     {
         while (await NummerAsync("Punktnummer") is int nr)
-            Neupunkt(nr, P(await ZahlAsync("Y"), await ZahlAsync("X")));
+            Neupunkt(nr, Punkt(await ZahlAsync("Y"), await ZahlAsync("X")));
     });
 
     public Task AnzeigenEinzelnerPunkteAsync() => AktionAsync("Anzeigen einzelner Punkte", async () =>
@@ -87,7 +87,7 @@ public partial class GuiHelper
     {
         Complex a = await PunktAsync("Anfangspunkt"), e = await PunktAsync("Endpunkt");
         double gerechnet = (e - a).Magnitude, gemessen = await ZahlOderLeerAsync("Gemessene Strecke") ?? gerechnet;
-        Ergebnis($"Gerechnete Strecke: {F(gerechnet)}", $"Gemessene Strecke: {F(gemessen)}", $"Maßstab: {Z(gerechnet / gemessen, 6)}");
+        Ergebnis($"Gerechnete Strecke: {Text(gerechnet)}", $"Gemessene Strecke: {Text(gemessen)}", $"Maßstab: {Text(gerechnet / gemessen, 6)}");
         // Abscissa along A→E, ordinate to its right (+i), both scaled by computed/measured.
         Complex m = (e - a) / gemessen;
         while (await NummerAsync("Punktnummer") is int nr)
@@ -100,7 +100,7 @@ public partial class GuiHelper
         while (await NummerAsync("Punktnummer", true) is int nr)
         {
             Complex ao = (_Punkte[nr] - a) / (e - a) * (e - a).Magnitude;
-            Ergebnis($"{nr} Abszisse {F(ao.Real)} Ordinate {F(ao.Imaginary)}");
+            Ergebnis($"{nr} Abszisse {Text(ao.Real)} Ordinate {Text(ao.Imaginary)}");
         }
     });
 
@@ -129,14 +129,14 @@ public partial class GuiHelper
             flaeche += (Complex.Conjugate(p) * q).Imaginary / 2;
             umfang += (q - p).Magnitude;
         }
-        Ergebnis($"Fläche: {F(Math.Abs(flaeche))} m²", $"Umfang: {F(umfang)} m");
+        Ergebnis($"Fläche: {Text(Math.Abs(flaeche))} m²", $"Umfang: {Text(umfang)} m");
     });
 
     public Task KoordinatentransformationAsync() => AktionAsync("Koordinaten Transformation", async () =>
     {
         var paare = new List<(int, Complex, Complex)>();
         while (await NummerAsync("Identischer Punkt", true) is int nr)
-            paare.Add((nr, _Punkte[nr], P(await ZahlAsync("Y im Zielsystem"), await ZahlAsync("X im Zielsystem"))));
+            paare.Add((nr, _Punkte[nr], Punkt(await ZahlAsync("Y im Zielsystem"), await ZahlAsync("X im Zielsystem"))));
         if (paare.Count < 2)
         {
             Ergebnis("Mindestens 2 identische Punkte");
@@ -165,7 +165,7 @@ public partial class GuiHelper
         while (await NummerAsync("Punktnummer", true) is int nr)
         {
             double richtung = Norm(Richtungswinkel(s, _Punkte[nr]) - Richtungswinkel(s, r));
-            Ergebnis($"{nr} Richtung {Z(richtung, 4)} Strecke {F((_Punkte[nr] - s).Magnitude)}");
+            Ergebnis($"{nr} Richtung {Text(richtung, 4)} Strecke {Text((_Punkte[nr] - s).Magnitude)}");
         }
     });
 
@@ -221,7 +221,7 @@ public partial class GuiHelper
             seiten.Add(Polar(strecken[i], t));
         }
         Complex f = e - a - Summe(seiten);
-        Ergebnis($"fβ: {Z(fb, 4)}", $"fy: {F(f.Imaginary)}", $"fx: {F(f.Real)}", $"fs: {F(f.Magnitude)}", $"Länge: {F(laenge)}");
+        Ergebnis($"fβ: {Text(fb, 4)}", $"fy: {Text(f.Imaginary)}", $"fx: {Text(f.Real)}", $"fs: {Text(f.Magnitude)}", $"Länge: {Text(laenge)}");
         Complex p = a;
         for (int i = 0; i < nummern.Count - 1; i++)
         {

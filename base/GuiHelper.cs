@@ -93,7 +93,7 @@ public partial class GuiHelper
         if (File.Exists(Datei(".vdat")))
         {
             foreach (string[] t in File.ReadLines(Datei(".vdat")).Select(z => z.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(t => t.Length == 3))
-                _Punkte[int.Parse(t[0])] = P(double.Parse(t[1], Inv), double.Parse(t[2], Inv));
+                _Punkte[int.Parse(t[0])] = Punkt(double.Parse(t[1], Inv), double.Parse(t[2], Inv));
             _IO.ShowMessage($"Projekt {CurrentProjektname} geöffnet ({_Punkte.Count} Punkte)");
         }
         else
@@ -278,14 +278,14 @@ public partial class GuiHelper
 
     private async Task<Complex> PunktAsync(string prompt) => _Punkte[Pflicht(await NummerAsync(prompt, true))];
 
-    private static Complex P(double y, double x) => new(x, y);
+    private static Complex Punkt(double y, double x) => new(x, y);
 
     /// <summary>A number with the given decimals; one that rounds to zero is shown without a sign.</summary>
-    private static string Z(double wert, int stellen) => (Math.Abs(wert) < 0.5 * Math.Pow(10, -stellen) ? 0 : wert).ToString("F" + stellen, Inv);
+    private static string Text(double wert, int stellen) => (Math.Abs(wert) < 0.5 * Math.Pow(10, -stellen) ? 0 : wert).ToString("F" + stellen, Inv);
 
-    private string F(double wert) => Z(wert, Nachkommastellen);
+    private string Text(double wert) => Text(wert, Nachkommastellen);
 
-    private string Zeile(int nr) => $"{nr} {F(_Punkte[nr].Imaginary)} {F(_Punkte[nr].Real)}";
+    private string Zeile(int nr) => $"{nr} {Text(_Punkte[nr].Imaginary)} {Text(_Punkte[nr].Real)}";
 
     private void Neupunkt(int nr, Complex punkt)
     {
